@@ -1,5 +1,6 @@
 using System.Collections.Generic;
-using Outlook2CRMPlugin.OBNOVO;
+using Outlook2CRMPlugin.ESCRM;
+using Outlook2CRM.Common;
 using System.Linq;
 
 namespace Outlook2CRMPlugin

@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Outlook2CRM.Common;
 
 namespace Outlook2CRMPlugin
 {

@@ -9,7 +9,6 @@ using System.Windows.Media.Animation;
 using System.Collections.ObjectModel;
 using System.Threading;
 using Outlook2CRMPlugin.Controls;
-using TextBox = Outlook2CRMPlugin.Controls.TextBox;
 using Button = Outlook2CRMPlugin.Controls.Button;
 
 namespace Outlook2CRMPlugin

@@ -9,6 +9,7 @@ using System.Threading;
 using System.IO;
 using Button = Outlook2CRMPlugin.Controls.Button;
 using Outlook2CRMPlugin.ESCRM;
+using Outlook2CRM.Common;
 
 namespace Outlook2CRMPlugin
 {

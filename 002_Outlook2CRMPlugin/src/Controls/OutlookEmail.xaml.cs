@@ -202,8 +202,9 @@ namespace Outlook2CRMPlugin.Controls
             if (result != null && result.Count > 0)
             {
                 // Setting ChosenContact does not raise OnChosenContactChanged, so the
-                // early-warning labels are not updated here.
+                // early-warning layout of a manual pick is applied here directly.
                 ctrlContactChosen.ChosenContact = result[0];
+                ctrlContactChosen_OnChosenContactChanged(ctrlContactChosen, result[0]);
                 this.ctrlContactChosen.lblMultipleMatchesWarning.Text = "OBS! " + result.Count + " matches i CRM Systemet";
                 this.ctrlContactChosen.lblMultipleMatchesWarning.Visibility = result.Count > 1 ? Visibility.Visible : Visibility.Collapsed;
             }
