@@ -53,25 +53,24 @@ namespace Outlook2CRMPlugin.ESCRM
     #region Contract
 
     [ServiceContract(Namespace = Contract.Namespace)]
-    [XmlSerializerFormat]
     public interface OutlookSoap
     {
-        [OperationContract(Action = Contract.Namespace + "/Login")]
+        [OperationContract(Action = Contract.Namespace + "/Login"), XmlSerializerFormat]
         string Login(string username, string password);
 
-        [OperationContract(Action = Contract.Namespace + "/GetUserInfo")]
+        [OperationContract(Action = Contract.Namespace + "/GetUserInfo"), XmlSerializerFormat]
         Outlook_UserInfo GetUserInfo(string userId);
 
-        [OperationContract(Action = Contract.Namespace + "/GetContactsMatchingEmail")]
+        [OperationContract(Action = Contract.Namespace + "/GetContactsMatchingEmail"), XmlSerializerFormat]
         Outlook_SMVPOTContact[] GetContactsMatchingEmail(string userId, string emails);
 
-        [OperationContract(Action = Contract.Namespace + "/GetOrganisations")]
+        [OperationContract(Action = Contract.Namespace + "/GetOrganisations"), XmlSerializerFormat]
         Outlook_Organisation[] GetOrganisations(string userId);
 
-        [OperationContract(Action = Contract.Namespace + "/SaveEmailMessageToEarlyWarningContact")]
+        [OperationContract(Action = Contract.Namespace + "/SaveEmailMessageToEarlyWarningContact"), XmlSerializerFormat]
         void SaveEmailMessageToEarlyWarningContact(string userId, int contactId, string subject, byte[] fileData);
 
-        [OperationContract(Action = Contract.Namespace + "/SaveEmailMessageToContactWithSharingLevel")]
+        [OperationContract(Action = Contract.Namespace + "/SaveEmailMessageToContactWithSharingLevel"), XmlSerializerFormat]
         void SaveEmailMessageToContactWithSharingLevel(string userId, int contactId, string subject, FileSharingLevel sharingLevel, int[] sharedWithOrganisations, byte[] fileData);
     }
 
