@@ -7,6 +7,28 @@ namespace Microsoft.Office.Interop.Outlook
 {
     public class Application
     {
+        private readonly Explorer _explorer = new Explorer();
+        private readonly Inspector _inspector = new Inspector();
+
+        public Explorer ActiveExplorer()
+        {
+            return _explorer;
+        }
+
+        public Inspector ActiveInspector()
+        {
+            return _inspector;
+        }
+    }
+
+    public class Explorer
+    {
+        public List<object> Selection { get; } = new List<object>();
+    }
+
+    public class Inspector
+    {
+        public object CurrentItem { get; set; }
     }
 
     public class MailItem
