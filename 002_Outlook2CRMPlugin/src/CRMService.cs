@@ -68,12 +68,21 @@ namespace Outlook2CRMPlugin
         {
 
             OutlookSoapClient wsClient = CreateClient();
-            string response = wsClient.Login(Username, Password);
-
-            if (response != null && response != "")
+            string response;
+            try
             {
-                // get user info
-                Shared.UserInfo = wsClient.GetUserInfo(response);
+                response = wsClient.Login(Username, Password);
+
+                if (response != null && response != "")
+                {
+                    // get user info
+                    Shared.UserInfo = wsClient.GetUserInfo(response);
+                }
+            }
+            catch
+            {
+                wsClient.Abort();
+                throw;
             }
 
             wsClient.Close();
@@ -90,7 +99,15 @@ namespace Outlook2CRMPlugin
 
             // Search for contacts
             List<Outlook_SMVPOTContact> res = new List<Outlook_SMVPOTContact>();
-            res.AddRange(wsClient.GetContactsMatchingEmail(Shared.OBNOVOUserId, emails));
+            try
+            {
+                res.AddRange(wsClient.GetContactsMatchingEmail(Shared.OBNOVOUserId, emails));
+            }
+            catch
+            {
+                wsClient.Abort();
+                throw;
+            }
 
             wsClient.Close();
             wsClient = null;
@@ -112,10 +129,19 @@ namespace Outlook2CRMPlugin
         {
             OutlookSoapClient wsClient = CreateClient();
             List<Organisation> returnList = new List<Organisation>();
-            foreach (Outlook_Organisation org in wsClient.GetOrganisations(Shared.OBNOVOUserId))
+            try
             {
-                returnList.Add(new Organisation(org));
+                foreach (Outlook_Organisation org in wsClient.GetOrganisations(Shared.OBNOVOUserId))
+                {
+                    returnList.Add(new Organisation(org));
+                }
             }
+            catch
+            {
+                wsClient.Abort();
+                throw;
+            }
+            wsClient.Close();
             return returnList;
         }
 
@@ -125,10 +151,19 @@ namespace Outlook2CRMPlugin
 
             // Early-warning contacts take no sharing level, so SharingLevel and
             // SharedWithOrganisations are ignored for them.
-            if (ChosenChotact.IsEarlyWarning)
-                wsClient.SaveEmailMessageToEarlyWarningContact(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, FileData);
-            else
-                wsClient.SaveEmailMessageToContactWithSharingLevel(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, SharingLevel, SharedWithOrganisations, FileData);
+            try
+            {
+                if (ChosenChotact.IsEarlyWarning)
+                    wsClient.SaveEmailMessageToEarlyWarningContact(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, FileData);
+                else
+                    wsClient.SaveEmailMessageToContactWithSharingLevel(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, SharingLevel, SharedWithOrganisations, FileData);
+            }
+            catch
+            {
+                wsClient.Abort();
+                throw;
+            }
+            wsClient.Close();
         }
     }
 }

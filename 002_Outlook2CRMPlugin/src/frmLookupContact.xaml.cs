@@ -104,8 +104,8 @@ namespace Outlook2CRMPlugin
 
             List<SMVPOTContact> searchResult = null;
 
-            // Exceptions are swallowed, so searchResult stays null and the list is simply cleared
-            // with no message.
+            // On an exception searchResult stays null, and OnSearchCompleted clears the list and
+            // tells the user that the search failed.
             try
             {
                 searchResult = service.SearchForCompanies(emails);
@@ -144,6 +144,8 @@ namespace Outlook2CRMPlugin
                     if (lstSearchResults.Items.Count > 0)
                         lstSearchResults.SelectedIndex = 0;
                 }
+                else
+                    Shared.Alert("Fejl!", "Det var ikke muligt at søge efter kontaktpersoner i CRM Systemet.\r\n\r\nPrøv venligst igen!", MessageBoxImage.Exclamation);
 
                 ctrlBusy.HideBusy();
             }

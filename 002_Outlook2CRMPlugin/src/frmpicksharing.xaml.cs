@@ -92,8 +92,8 @@ namespace Outlook2CRMPlugin
 
         private void _loadOrganisations()
         {
-            // Stays null if the service call throws. _organisationsLoaded then shows an empty
-            // tree.
+            // If the service call throws, the user is told and the window closes as if cancelled,
+            // so no empty selection can be picked.
             List<Organisation> organisations = null;
 
             try
@@ -103,8 +103,8 @@ namespace Outlook2CRMPlugin
                 service = null;
 
                 // Matching is by Id, not by reference, and covers only two levels: each top-level
-                // entry and its direct children.
-                for (int i = 0; i < organisations.Count; i++)
+                // entry and its direct children. Without a pre-selection nothing is ticked.
+                for (int i = 0; SelectedOrganisations != null && i < organisations.Count; i++)
                 {
                     if (SelectedOrganisations.Where(p => p.Id == organisations[i].Id).ToArray().Length > 0)
                         organisations[i].Shared = true;
@@ -118,6 +118,12 @@ namespace Outlook2CRMPlugin
             }
             catch (Exception)
             {
+                this.Dispatcher.Invoke(new Action(delegate()
+                {
+                    Shared.Alert("Fejl!", "Det var ikke muligt at hente organisationerne fra CRM Systemet.\r\n\r\nPrøv venligst igen!", MessageBoxImage.Exclamation);
+                    this.Close();
+                }));
+                return;
             }
 
             _organisationsLoaded(organisations);

@@ -264,6 +264,8 @@ namespace Outlook2CRMPlugin
             }
             catch (Exception exp)
             {
+                this.bdrProgress.Visibility = Visibility.Collapsed;
+                this.IsEnabled = true;
                 Shared.Alert("Fejl ifbm. overførsel", String.Format("Der opstod en fejl ifbm. overførsel til ESCRM.\n\nFejlbesked: {0}", exp.Message), MessageBoxImage.Exclamation);
             }
         }

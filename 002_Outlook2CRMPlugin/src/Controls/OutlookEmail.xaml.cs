@@ -117,7 +117,7 @@ namespace Outlook2CRMPlugin.Controls
 
         /// <summary>
         /// Early-warning contacts hide the sharing controls and show lblNoDelingForEW instead. A
-        /// null contact restores sharing.
+        /// null contact restores sharing as far as IsSharingEnabled allows.
         /// </summary>
         private void ctrlContactChosen_OnChosenContactChanged(Outlook2CRMPlugin.Controls.SMVPOTContactChosen Sender, Outlook2CRM.Common.SMVPOTContact NewContact)
         {
@@ -130,8 +130,8 @@ namespace Outlook2CRMPlugin.Controls
             else
             {
                 lblNoDelingForEW.Visibility = Visibility.Collapsed;
-                lblDeling.Visibility = Visibility.Visible;
-                ctrlSharing.Visibility = Visibility.Visible;
+                lblDeling.Visibility = IsSharingEnabled ? Visibility.Visible : Visibility.Collapsed;
+                ctrlSharing.Visibility = IsSharingEnabled ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
