@@ -145,7 +145,7 @@ namespace Outlook2CRMPlugin
             return returnList;
         }
 
-        public void TransferEmailToContact(SMVPOTContact ChosenChotact, string Subject, byte[] FileData, FileSharingLevel SharingLevel, int[] SharedWithOrganisations)
+        public void TransferEmailToContact(SMVPOTContact ChosenContact, string Subject, byte[] FileData, FileSharingLevel SharingLevel, int[] SharedWithOrganisations)
         {
             OutlookSoapClient wsClient = CreateClient();
 
@@ -153,10 +153,10 @@ namespace Outlook2CRMPlugin
             // SharedWithOrganisations are ignored for them.
             try
             {
-                if (ChosenChotact.IsEarlyWarning)
-                    wsClient.SaveEmailMessageToEarlyWarningContact(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, FileData);
+                if (ChosenContact.IsEarlyWarning)
+                    wsClient.SaveEmailMessageToEarlyWarningContact(Shared.OBNOVOUserId, ChosenContact.ContactId, Subject, FileData);
                 else
-                    wsClient.SaveEmailMessageToContactWithSharingLevel(Shared.OBNOVOUserId, ChosenChotact.ContactId, Subject, SharingLevel, SharedWithOrganisations, FileData);
+                    wsClient.SaveEmailMessageToContactWithSharingLevel(Shared.OBNOVOUserId, ChosenContact.ContactId, Subject, SharingLevel, SharedWithOrganisations, FileData);
             }
             catch
             {

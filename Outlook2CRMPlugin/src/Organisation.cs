@@ -58,9 +58,9 @@ namespace Outlook2CRMPlugin
             this.ChildOrganisations = new List<Organisation>();
             if (this.Children != null && this.Children.Length > 0)
             {
-                foreach (Outlook_Organisation to in this.Children)
+                foreach (Outlook_Organisation child in this.Children)
                 {
-                    this.ChildOrganisations.Add(new Organisation(to));
+                    this.ChildOrganisations.Add(new Organisation(child));
                 }
             }
         }

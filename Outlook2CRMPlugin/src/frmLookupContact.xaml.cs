@@ -47,11 +47,11 @@ namespace Outlook2CRMPlugin
 
             foreach (MailItem mailItem in MailItems)
             {
-                var parenFolder = mailItem.Parent as Folder;
+                var parentFolder = mailItem.Parent as Folder;
 
                 // Only folder names are compared, so any folder with that name is treated as sent
                 // mail.
-                if (mailItem.SaveSentMessageFolder.Name == parenFolder.Name)
+                if (mailItem.SaveSentMessageFolder.Name == parentFolder.Name)
                 {
                     foreach (Recipient r in mailItem.Recipients)
                         emailsTemp.Add(r.Address);
@@ -166,9 +166,9 @@ namespace Outlook2CRMPlugin
             if (lstSearchResults.SelectedItems.Count > 0)
             {
                 SearchResult = new List<SMVPOTContact>();
-                foreach (SMVPOTContact dr in lstSearchResults.SelectedItems)
+                foreach (SMVPOTContact contact in lstSearchResults.SelectedItems)
                 {
-                    SearchResult.Add(dr);
+                    SearchResult.Add(contact);
                 }
 
                 Close();

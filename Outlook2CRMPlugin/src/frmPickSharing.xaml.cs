@@ -195,10 +195,10 @@ namespace Outlook2CRMPlugin
                 if (o.Shared == true)
                     this.SelectedOrganisations.Add(o);
 
-                foreach (Organisation f in o.ChildOrganisations)
+                foreach (Organisation child in o.ChildOrganisations)
                 {
-                    if (f.Shared == true)
-                        this.SelectedOrganisations.Add(f);
+                    if (child.Shared == true)
+                        this.SelectedOrganisations.Add(child);
                 }
             }
 
@@ -226,9 +226,9 @@ namespace Outlook2CRMPlugin
 
                     if (tv.Items.Count == 0)
                     {
-                        foreach (Organisation f in o.ChildOrganisations)
+                        foreach (Organisation child in o.ChildOrganisations)
                         {
-                            tv.Items.Add(f);
+                            tv.Items.Add(child);
                         }
                     }
                 }

@@ -183,30 +183,30 @@ namespace Outlook2CRMPlugin
             else
             {
                 Int32 numberOfEmptyContacts = 0;
-                Int32 numberOfNonEmptyContracts = 0;
+                Int32 numberOfNonEmptyContacts = 0;
 
                 foreach (Controls.OutlookEmail em in pnlEmails.Children)
                 {
                     if (em.ctrlContactChosen.ChosenContact == null)
                         numberOfEmptyContacts++;
                     else
-                        numberOfNonEmptyContracts++;
+                        numberOfNonEmptyContacts++;
                 }
 
                 // Mixed: ask first. All missing: only alert. None missing: transfer at once. An
                 // empty panel matches no branch and does nothing.
-                if (numberOfEmptyContacts > 0 && numberOfNonEmptyContracts > 0)
+                if (numberOfEmptyContacts > 0 && numberOfNonEmptyContacts > 0)
                 {
-                    if (Shared.Confirm("Emails mangler kontaktpersoner!", String.Format("{0} emails mangler at få markeret en CRM kontaktperson!\r\n\r\nVil du fortsætte med at overføre de {1} emails, med korrekt kontaktperson og ignorere de emails som mangler?", numberOfEmptyContacts, numberOfNonEmptyContracts)))
+                    if (Shared.Confirm("Emails mangler kontaktpersoner!", String.Format("{0} emails mangler at få markeret en CRM kontaktperson!\r\n\r\nVil du fortsætte med at overføre de {1} emails, med korrekt kontaktperson og ignorere de emails som mangler?", numberOfEmptyContacts, numberOfNonEmptyContacts)))
                     {
                         BeginTransfer();
                     }
                 }
-                else if (numberOfEmptyContacts > 0 && numberOfNonEmptyContracts == 0)
+                else if (numberOfEmptyContacts > 0 && numberOfNonEmptyContacts == 0)
                 {
                     Shared.Alert("Vælg kontaktpersoner!", "Der skal vælges kontaktpersoner i CRM Systemet til hver markeret, før emailsne kan overføres!", MessageBoxImage.Exclamation);
                 }
-                else if (numberOfEmptyContacts == 0 && numberOfNonEmptyContracts > 0)
+                else if (numberOfEmptyContacts == 0 && numberOfNonEmptyContacts > 0)
                 {
                     BeginTransfer();
                 }
@@ -325,12 +325,12 @@ namespace Outlook2CRMPlugin
         /// Runs on a worker thread. Any exception goes to EmailTransferred so the chain still moves
         /// on.
         /// </summary>
-        private void _DoTransfer(SMVPOTContact ChosenChotact, String Subject, Byte[] FileData, Outlook2CRMPlugin.ESCRM.FileSharingLevel SharingLevel, Int32[] SharedWithOrganisations)
+        private void _DoTransfer(SMVPOTContact ChosenContact, String Subject, Byte[] FileData, Outlook2CRMPlugin.ESCRM.FileSharingLevel SharingLevel, Int32[] SharedWithOrganisations)
         {
             try
             {
                 CRMService service = new CRMService();
-                service.TransferEmailToContact(ChosenChotact, Subject, FileData, SharingLevel, SharedWithOrganisations);
+                service.TransferEmailToContact(ChosenContact, Subject, FileData, SharingLevel, SharedWithOrganisations);
                 EmailTransferred(null);
             }
             catch (Exception exp)
@@ -374,12 +374,12 @@ namespace Outlook2CRMPlugin
         /// Single-email path. Success closes the window, and failure leaves it open with input
         /// re-enabled.
         /// </summary>
-        private void _TransferSingleEmail(SMVPOTContact ChosenChotact, String Subject, Byte[] FileData, Outlook2CRMPlugin.ESCRM.FileSharingLevel SharingLevel, Int32[] SharedWithOrganisations)
+        private void _TransferSingleEmail(SMVPOTContact ChosenContact, String Subject, Byte[] FileData, Outlook2CRMPlugin.ESCRM.FileSharingLevel SharingLevel, Int32[] SharedWithOrganisations)
         {
             try
             {
                 CRMService service = new CRMService();
-                service.TransferEmailToContact(ChosenChotact, Subject, FileData, SharingLevel, SharedWithOrganisations);
+                service.TransferEmailToContact(ChosenContact, Subject, FileData, SharingLevel, SharedWithOrganisations);
                 SingleEmailTransferred(null);
             }
             catch (Exception exp)
