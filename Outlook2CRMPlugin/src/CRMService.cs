@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Outlook2CRMPlugin.ESCRM;
 using Outlook2CRM.Common;
-using System.Linq;
 
 namespace Outlook2CRMPlugin
 {
@@ -86,7 +85,6 @@ namespace Outlook2CRMPlugin
             }
 
             wsClient.Close();
-            wsClient = null;
 
             return response;
         }
@@ -110,10 +108,6 @@ namespace Outlook2CRMPlugin
             }
 
             wsClient.Close();
-            wsClient = null;
-
-            List<Outlook_SMVPOTContact> res2 = new List<Outlook_SMVPOTContact>();
-            res2.AddRange(res.Distinct());
 
             List<SMVPOTContact> resultSet = new List<SMVPOTContact>();
             foreach (var contact in res)

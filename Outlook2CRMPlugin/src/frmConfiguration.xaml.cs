@@ -21,7 +21,7 @@ namespace Outlook2CRMPlugin
             txtUsername.Text = Settings.GetSetting("username");
             txtPassword.Password = UnprotectPassword(Settings.GetSetting("password"));
             // Only the exact value "true" checks the box.
-            cbAutoLogin.IsChecked = Settings.GetSetting("autologin") == "true" ? true : false;
+            cbAutoLogin.IsChecked = Settings.GetSetting("autologin") == "true";
 
             // Default database is set to live
             if (txtUsername.Text == "" && Settings.GetSetting("database") == "")

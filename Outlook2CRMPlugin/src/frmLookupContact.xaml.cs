@@ -76,9 +76,8 @@ namespace Outlook2CRMPlugin
             txtEmails.Text = emails;
             Title += Settings.GetSetting("database") == "live" ? "" : Settings.GetSetting("database") == "debug" ? " (Debug)" : " (Sandkasse)";
 
-            // The search starts automatically only when the text is longer than one character. The
-            // first check is implied by the second.
-            if (txtEmails.Text != "" && txtEmails.Text.Length > 1)
+            // The search starts automatically only when the text is longer than one character.
+            if (txtEmails.Text.Length > 1)
                 cmdSearch_Click(null, null);
 
         }

@@ -100,7 +100,6 @@ namespace Outlook2CRMPlugin
             {
                 CRMService service = new CRMService();
                 organisations = service.GetOrganisations();
-                service = null;
 
                 // Matching is by Id, not by reference, and covers only two levels: each top-level
                 // entry and its direct children. Without a pre-selection nothing is ticked.

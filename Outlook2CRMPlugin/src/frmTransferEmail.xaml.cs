@@ -48,8 +48,7 @@ namespace Outlook2CRMPlugin
                     i++;
                     Controls.OutlookEmail m = new Controls.OutlookEmail(o);
 
-                    Controls.OutlookEmail.Loaded myDelegate = new Controls.OutlookEmail.Loaded(OnEmailLoaded);
-                    m.OnLoaded += myDelegate;
+                    m.OnLoaded += OnEmailLoaded;
 
                     // The first row gets no frame. Every second row is shaded grey to stripe the
                     // list.
@@ -71,8 +70,7 @@ namespace Outlook2CRMPlugin
                 lblDescription.Text = "Nedenstående email vil blive overført til " + (Outlook2CRMPlugin.Settings.GetSetting("database") == "" ? "Sandkassen i " : "") + "CRM Systemet som en note på den valgte kontaktperson.";
 
                 Controls.OutlookEmail m = new Controls.OutlookEmail(emails[0]);
-                Controls.OutlookEmail.Loaded myDelegate = new Controls.OutlookEmail.Loaded(OnEmailLoaded);
-                m.OnLoaded += myDelegate;
+                m.OnLoaded += OnEmailLoaded;
                 m.bdrFrame.BorderThickness = new Thickness(0);
                 this.scrollEmails.Visibility = Visibility.Collapsed;
                 this.gridTransferContent.Children.Add(m);
@@ -254,7 +252,7 @@ namespace Outlook2CRMPlugin
                     this.pbProgress.Minimum = 0.00;
                     // The bar is animated to currentTransferIndex, which reaches Count - 1 at the
                     // last email. For 3 emails the steps are 0, 1, 2 and the maximum is 2.
-                    this.pbProgress.Maximum = (Double)(this.pnlEmails.Children.Count - 1);
+                    this.pbProgress.Maximum = this.pnlEmails.Children.Count - 1;
                     this.bdrProgress.Visibility = Visibility.Visible;
 
                     // Starts at -1 so the first increment in _TransferNext lands on 0.
@@ -350,7 +348,7 @@ namespace Outlook2CRMPlugin
             }
             else
             {
-                this.pbProgress.BeginAnimation(ProgressBar.ValueProperty, new DoubleAnimation((Double)currentTransferIndex, new Duration(TimeSpan.FromMilliseconds(250))));
+                this.pbProgress.BeginAnimation(ProgressBar.ValueProperty, new DoubleAnimation(currentTransferIndex, new Duration(TimeSpan.FromMilliseconds(250))));
 
                 if (exp == null)
                 {
