@@ -6,7 +6,7 @@ namespace Outlook2CRM.Common
 {
     public interface OutlookPlugin
     {
-        #region Eventos
+        #region Events
 
         /// <summary>
         /// Raised by the plug-in when the client application it was given is lost.
@@ -15,7 +15,7 @@ namespace Outlook2CRM.Common
 
         #endregion
 
-        #region Propiedades
+        #region Properties
         
         ControlContainers Containers { get; set; }
         Outlook.Application Application { get; set; }
